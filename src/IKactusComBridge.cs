@@ -478,6 +478,8 @@ namespace KactusComBridge
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 
