@@ -15,8 +15,8 @@ namespace KactusComBridge
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
 
         #region "Metodos COMPONENTE"
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -466,21 +466,21 @@ namespace KactusComBridge
 
         private void InicializaServer()
         {
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_server, g_service);
 
             int log = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (log == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_service = service;
 
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerWcf>(server, service).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -508,7 +508,7 @@ namespace KactusComBridge
     public interface IAppServerBridge
     {
         #region "Metodos COMPONENTE"
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
         #endregion
 
         #region "Metodos LIBRERIA LiSS"
