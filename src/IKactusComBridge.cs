@@ -53,7 +53,7 @@ namespace KactusComBridge
             if (CommandText == null) CommandText = "";
             if (Params is System.DBNull) Params = "";
             object[] PP = new object[1];
-            if ((Params is object[]) && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 PP = (object[])Params;
             }
@@ -344,12 +344,9 @@ namespace KactusComBridge
         {
             try
             {
-                object[] PP;
-                PP = (object[])pArrPrograma;
                 object[] pp_data_out;
-                com.BuscarPathProgramaArreglo(PP, pStParams, pStTipUsua, pStCodUsua, out pp_data_out);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pp_data_out);
                 pDataOUT = pp_data_out;
-                return;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -370,12 +367,9 @@ namespace KactusComBridge
         }
         public int GenerarRMT(object pDataIN)
         {
-            object[] PP;
             try
             {
-                PP = (object[])pDataIN;
-                int P = com.GenerarRMT(PP);
-                return P;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -396,11 +390,9 @@ namespace KactusComBridge
         }
         public void AsignaEmpresa(object pDataIN)
         {
-            object[] PP;
             try
             {
-                PP = (object[])pDataIN;
-                com.AsignaEmpresa(PP);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
